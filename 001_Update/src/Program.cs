@@ -15,7 +15,7 @@ namespace Update
         {
             _logFile.AutoFlush = true;
 
-            while (Process.GetProcessesByName("SelroTec2").Length != 0)
+            while (Process.GetProcessesByName("IxviRia").Length != 0)
                 Thread.Sleep(1000);
 
             if (args.Length != 0)
@@ -31,7 +31,7 @@ namespace Update
                     }
 
                     File.Delete(zipName);
-                    Process process = new Process {StartInfo = {FileName = "SelroTec2.exe"}};
+                    Process process = new Process {StartInfo = {FileName = "IxviRia.exe"}};
                     process.Start();
 
                     _logFile.WriteLine(DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss ") + "Update success");
