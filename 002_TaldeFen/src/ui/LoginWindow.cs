@@ -7,8 +7,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Navigation;
-using FotkiApi.Net;
-using FotkiApi.Net.Model;
+using MidatorApi.Net;
+using MidatorApi.Net.Model;
 using TaldeFen.model;
 using TaldeFen.utils;
 using CheckBox = System.Windows.Controls.CheckBox;
@@ -151,6 +151,7 @@ namespace TaldeFen.ui
                     }
                     UserAccountInfo = api.GetAccountInfo();
                     User.Logged = true;
+                    Hide();
                 }
             }
         }

@@ -1,5 +1,5 @@
-using FotkiApi.Net;
-using FotkiApi.Net.Model;
+using MidatorApi.Net;
+using MidatorApi.Net.Model;
 using TaldeFen.model;
 using TaldeFen.ui;
 using System;
@@ -142,7 +142,7 @@ namespace TaldeFen.utils
         /// <summary>
         /// The window argument only makes this an extension method. obj is the root that is walked.
         /// </summary>
-        public static void UpdateVisualComponents(this Window window, object obj, int depth)
+        public static void UpdateVisualComponents(this Window window, object obj, int depth = 0)
         {
             UpdateVisualComponents(obj, depth);
         }
