@@ -83,7 +83,7 @@ namespace TaldeFen
         {
             Dispatcher.BeginInvoke(new Action(() =>
             {
-                if (_user != null && _user.Logged && args.Length > 0)
+                if (_user != null && args.Length > 0)
                 {
                     ParsePhotoList(args.ToList());
                 }
@@ -108,7 +108,7 @@ namespace TaldeFen
             };
             _notifyIcon.DoubleClick += (sender, e) =>
             {
-                if (_user != null && _user.Logged)
+                if (_user != null)
                 {
                     ShowStatusWindow();
                 }
