@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 
 using System.Security.Cryptography;
@@ -7,7 +8,8 @@ namespace Encryption {
 
     /// <summary>
     /// Encrypts and decrypts strings with the TripleDES symmetric algorithm.
-    /// The data is converted with Unicode encoding before and after the transformation.
+    /// The data is converted with Unicode encoding before and after the transformation; the
+    /// ciphertext is carried as UTF-16 code units, two bytes each.
     /// </summary>
     public class TripleDESEncryption
     {
@@ -47,8 +49,12 @@ namespace Encryption {
             // below is valid.
             enMemoryStream.Close();
 
-            //Return encrypted string
-            return new UnicodeEncoding().GetString(enMemoryStream.ToArray());
+            //Return encrypted string: each pair of ciphertext bytes becomes one UTF-16 code unit as
+            //it is, since decoding them would replace the invalid sequences that random bytes form.
+            byte[] encrypted = enMemoryStream.ToArray();
+            char[] encryptedChars = new char[encrypted.Length / 2];
+            Buffer.BlockCopy(encrypted, 0, encryptedChars, 0, encrypted.Length);
+            return new string(encryptedChars);
         }
 
         /// <summary>
@@ -74,8 +80,12 @@ namespace Encryption {
             enStream.Close();
             enMemoryStream.Close();
 
-            //Return encrypted string
-            return new UnicodeEncoding().GetString(enMemoryStream.ToArray());
+            //Return encrypted string: each pair of ciphertext bytes becomes one UTF-16 code unit as
+            //it is, since decoding them would replace the invalid sequences that random bytes form.
+            byte[] encrypted = enMemoryStream.ToArray();
+            char[] encryptedChars = new char[encrypted.Length / 2];
+            Buffer.BlockCopy(encrypted, 0, encryptedChars, 0, encrypted.Length);
+            return new string(encryptedChars);
         }
 
         /// <summary>
@@ -87,8 +97,9 @@ namespace Encryption {
             //0.  Open Memory Stream for writing decrypted data
             MemoryStream deMemoryStream = new MemoryStream();
 
-            //1.  Encode the data - Using Unicode Conversion.
-            byte[] bufferedData = new UnicodeEncoding().GetBytes(data);
+            //1.  Take the data's UTF-16 code units back as the ciphertext bytes, as EncryptData made them.
+            byte[] bufferedData = new byte[data.Length * 2];
+            Buffer.BlockCopy(data.ToCharArray(), 0, bufferedData, 0, bufferedData.Length);
             TripleDESCryptoServiceProvider algorithm = new TripleDESCryptoServiceProvider();
 
             //2.  Create decrypting Cryptostream
