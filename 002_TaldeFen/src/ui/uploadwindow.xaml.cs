@@ -40,6 +40,7 @@ namespace TaldeFen.ui
         private readonly string _ofLabel;
         private bool _resize;
         private int _retryCount;
+        private Timer _retryTimer;
         private int _uploaded;
         private int _failed;
         private int _exist;
@@ -92,7 +93,7 @@ namespace TaldeFen.ui
 
         private IPhoto GetNextPhoto(IEnumerable<IPhoto> photos)
         {
-            return photos.FirstOrDefault(item => !item.IsUploaded);
+            return photos.FirstOrDefault(item => !item.IsUploaded && item.Status != StatusType.FAILED);
         }
 
         private RootDirectory GetNextDirectory(RootDirectory dir)
@@ -269,17 +270,24 @@ namespace TaldeFen.ui
             // uploaded unchanged.
             if ((img.Width <= 1600) || (img.Height <= 1600))
             {
+                img.Dispose();
                 return;
             }
-            img = Resizer.ResizeImage(img, 1600, 1600);
+            using (Bitmap original = img)
+            {
+                img = Resizer.ResizeImage(original, 1600, 1600);
+            }
             try
             {
-                Bitmap bm = new Bitmap(img);
                 // The resized copy is written to the temp folder under the original file name, so
                 // photos with the same name in different folders overwrite each other's temp file.
                 // The photo then points at the copy, and metadata is copied from the original
                 // path.
-                bm.Save(Path.GetTempPath() + photo.PhotoFile.Name, ImageFormat.Jpeg);
+                using (img)
+                using (Bitmap bm = new Bitmap(img))
+                {
+                    bm.Save(Path.GetTempPath() + photo.PhotoFile.Name, ImageFormat.Jpeg);
+                }
                 string oldPath = photo.PhotoFile.FullName;
                 photo.PhotoFile = new FileInfo(Path.GetTempPath() + photo.PhotoFile.Name);
                 Resizer.CopyMetadata(oldPath, photo.PhotoFile.FullName);
@@ -304,19 +312,19 @@ namespace TaldeFen.ui
             }
             else if (_isRetryAllowed && !_isCanceled)
             {
-                _isPaused = true;
                 // A failure is retried at most five times across the whole upload, because
                 // _retryCount is never reset, each time after a 30-second timer. After that, a
-                // failed photo is marked FAILED.
+                // failed photo is marked FAILED and the upload moves on.
                 if (_retryCount != 5)
                 {
+                    _isPaused = true;
                     _retryCount++;
                     statusLabel.Content = Locale.waitingForRetry;
                     // System.Timers.Timer fires on a thread-pool thread, so TimerElapsed has to
                     // marshal back to the UI dispatcher before touching controls.
-                    Timer timer = new Timer(30000);
-                    timer.Elapsed += TimerElapsed;
-                    timer.Start();
+                    _retryTimer = new Timer(30000);
+                    _retryTimer.Elapsed += TimerElapsed;
+                    _retryTimer.Start();
                 }
                 else
                 {
@@ -345,9 +353,17 @@ namespace TaldeFen.ui
 
         private void TimerElapsed(object sender, EventArgs e)
         {
-            _isPaused = false;
             ((Timer)sender).Stop();
-            Dispatcher.Invoke(DispatcherPriority.Normal, new Action(UploadNext));
+            Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
+            {
+                // A cancel, or a resume that has already retried, ends the wait.
+                if (sender == _retryTimer && !_isCanceled)
+                {
+                    _retryTimer = null;
+                    _isPaused = false;
+                    UploadNext();
+                }
+            }));
         }
 
         private bool IsSuccess(string response)
@@ -480,7 +496,9 @@ namespace TaldeFen.ui
             if (!_isPaused && !_isCanceled)
             {
                 // Resuming starts the next photo only when no transfer is in flight; otherwise
-                // UploadCompleted continues the walk.
+                // UploadCompleted continues the walk. A pending retry is taken now, not again by
+                // its timer.
+                _retryTimer = null;
                 if (!_isWorking)
                 {
                     UploadNext();
