@@ -55,13 +55,14 @@ namespace TaldeFen
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
-            // A running instance has been handed the arguments already.
-            if (InstanceMutex.IsInstanceRunning(ChannelUri, e.Args))
+            // A running instance has been handed the arguments already; one that started at the
+            // same time holds the URI, so this host can't open, and is handed them then.
+            if (InstanceMutex.IsInstanceRunning(ChannelUri, e.Args) ||
+                (!InstanceMutex.StartService(this, ChannelUri) && InstanceMutex.IsInstanceRunning(ChannelUri, e.Args)))
             {
                 Shutdown();
                 return;
             }
-            InstanceMutex.StartService(this, ChannelUri);
 
             // Logger writes its file into the data folder as soon as it is first touched.
             Directory.CreateDirectory(DataFolder);

@@ -29,6 +29,7 @@ namespace DorviNia.singleton
                 // One-way operation: success means the message was dispatched, not that the
                 // running instance handled it.
                 pipeProxy.Signal(args);
+                pipeFactory.Close();
                 return true;
             }
             catch (EndpointNotFoundException)
@@ -36,19 +37,36 @@ namespace DorviNia.singleton
                 // No listener at the URI means no instance is running yet.
                 return false;
             }
+            catch (TimeoutException)
+            {
+                // The call reached a listener that did not take it in time, such as this
+                // process's own host with the cut timeout: an instance is running.
+                return true;
+            }
+            finally
+            {
+                // Closes the channel with its factory; after a Close this does nothing.
+                pipeFactory.Abort();
+            }
         }
 
-        public static void StartService(IServiceContract instance, String channelUri)
+        /// <summary>
+        /// False when the host could not be opened, for example because an instance started at
+        /// the same time holds the URI.
+        /// </summary>
+        public static Boolean StartService(IServiceContract instance, String channelUri)
         {
             Host = new ServiceHost(instance, new Uri[] { new Uri(channelUri) });
             try
             {
                 Host.AddServiceEndpoint(typeof(IServiceContract), new NetNamedPipeBinding(), new Uri(channelUri));
                 Host.Open();
+                return true;
             }
             catch (CommunicationException)
             {
                 Host.Abort();
+                return false;
             }
         }
     }
