@@ -1,5 +1,6 @@
 using TaldeFen.utils;
 using System;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -14,16 +15,21 @@ namespace TaldeFen.ui
     {
         private Window _window;
 
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         public CaptchaWindow(Window window, System.Drawing.Bitmap bmp)
         {
             InitializeComponent();
             _window = window;
             BitmapSource source;
-            // GetHbitmap makes a GDI copy of the bitmap. The empty rect converts the whole bitmap,
-            // and Freeze makes the source read-only and usable from other threads.
+            // GetHbitmap makes a GDI copy of the bitmap, deleted once it is converted. The empty
+            // rect converts the whole bitmap, and Freeze makes the source read-only and usable
+            // from other threads.
             var ptr = bmp.GetHbitmap();
             var sizeOptions = BitmapSizeOptions.FromEmptyOptions();
             source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(ptr, IntPtr.Zero, Int32Rect.Empty, sizeOptions);
+            DeleteObject(ptr);
             source.Freeze();
             this.image1.Source = source;
         }

@@ -293,7 +293,7 @@ namespace TaldeFen.ui
                 UserInfo userFound = GetSelectedUser(e.AddedItems[0].ToString());
                 if (userFound == null) return;
                 passwordBox.Password = userFound.UserPassword;
-                userFound.Default = true;
+                foreach (UserInfo user in _appInfo.Users) user.Default = user == userFound;
             }
         }
 
@@ -311,6 +311,7 @@ namespace TaldeFen.ui
         private void LoginWindowActivated(object sender, EventArgs e)
         {
             EnableControls(true);
+            CheckCheckBox();
         }
 
         private void WindowClosing(object sender, System.ComponentModel.CancelEventArgs e)

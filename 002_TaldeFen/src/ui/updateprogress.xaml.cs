@@ -10,9 +10,9 @@ namespace TaldeFen.ui
     {
         public UpdateProgress()
         {
-            // The title is set before the XAML loads.
-            Title = Utils.ResourceManager.GetString(Uid);
+            // The title is set once the XAML has given the window its Uid.
             InitializeComponent();
+            Title = Utils.ResourceManager.GetString(Uid);
         }
 
         /// <summary>

@@ -37,9 +37,10 @@ namespace TaldeFen.utils
         {
             // A missing file counts as success, with no sections loaded.
             if (!this.Exists()) return true;
+            StreamReader file = null;
             try
             {
-                StreamReader file = new StreamReader(this.FileName);
+                file = new StreamReader(this.FileName);
                 string tempsection = "";
                 while (file.Peek() != -1)
                 {
@@ -60,6 +61,7 @@ namespace TaldeFen.utils
             }
             catch
             {
+                if (file != null) file.Close();
                 return false;
             }
         }

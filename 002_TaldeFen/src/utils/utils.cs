@@ -84,6 +84,9 @@ namespace TaldeFen.utils
             g.DrawImage(image1, new System.Drawing.Point(0, 0));
             g.DrawImage(image2, new System.Drawing.Point(0, 0));
             g.Save();
+            g.Dispose();
+            image1.Dispose();
+            image2.Dispose();
             return captcha;
         }
 
@@ -93,9 +96,11 @@ namespace TaldeFen.utils
         public static Bitmap LoadImage(string url)
         {
             var wrGETURL = WebRequest.Create(url);
-            var webResponse = wrGETURL.GetResponse();
-            var stream = webResponse.GetResponseStream();
-            if (stream != null) return new Bitmap(stream);
+            using (var webResponse = wrGETURL.GetResponse())
+            {
+                var stream = webResponse.GetResponseStream();
+                if (stream != null) return new Bitmap(stream);
+            }
             return null;
         }
 
@@ -184,7 +189,7 @@ namespace TaldeFen.utils
             {
                 UpdateVisualComponents(((TabItem)obj).Content, depth + 1);
             }
-            else
+            else if (obj is Visual)
             {
                 for (int i = 0; i < VisualTreeHelper.GetChildrenCount(obj as DependencyObject); i++)
                 {
