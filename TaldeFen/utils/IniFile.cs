@@ -1,4 +1,3 @@
-using TaldeFen.src.utils;
 using System;
 using System.Collections.Generic;
 using System.IO;

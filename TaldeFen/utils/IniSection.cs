@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace TaldeFen.src.utils
+namespace TaldeFen.utils
 {
     /// <summary>
     /// The keys and values of one section of an IniFile.
