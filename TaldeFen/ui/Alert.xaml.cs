@@ -30,7 +30,7 @@ namespace TaldeFen.ui
         /// <summary>
         /// Bound by name from the XAML Click attribute, so a rename must match there.
         /// </summary>
-        void ОкButtonClick(object sender, RoutedEventArgs e) {
+        void OkButtonClick(object sender, RoutedEventArgs e) {
             returnValue = IDOK;
             Close();
         }
