@@ -11,9 +11,6 @@ using MidatorApi.Net;
 using MidatorApi.Net.Model;
 using TaldeFen.model;
 using TaldeFen.utils;
-using CheckBox = System.Windows.Controls.CheckBox;
-using ComboBox = System.Windows.Controls.ComboBox;
-using Label = System.Windows.Controls.Label;
 using ToolTip = System.Windows.Controls.ToolTip;
 
 namespace TaldeFen.ui
@@ -158,15 +155,8 @@ namespace TaldeFen.ui
 
         private void EnableControls(bool enable)
         {
-            Label userLabel1 = userLabel;
-            ComboBox nameBox1 = nameBox;
-            PasswordBox passwordBox1 = passwordBox;
-            Label passwordLabel1 = passwordLabel;
-            Button cancelButton1 = cancelButton;
-            Button nextButton1 = nextButton;
-            CheckBox saveCheckBox1 = saveCheckBox;
             autoSignCheckBox.IsEnabled = savePassword.IsEnabled = enable;
-            saveCheckBox1.IsEnabled = nextButton1.IsEnabled = cancelButton1.IsEnabled = passwordLabel1.IsEnabled = passwordBox1.IsEnabled = nameBox1.IsEnabled = userLabel1.IsEnabled = enable;
+            saveCheckBox.IsEnabled = nextButton.IsEnabled = cancelButton.IsEnabled = passwordLabel.IsEnabled = passwordBox.IsEnabled = nameBox.IsEnabled = userLabel.IsEnabled = enable;
         }
 
         private void DeleteUser(User user)
@@ -217,8 +207,7 @@ namespace TaldeFen.ui
 
         private bool CheckFields()
         {
-            bool result = passwordBox.Password.Length > 0 && nameBox.Text.Length > 0;
-            return result;
+            return passwordBox.Password.Length > 0 && nameBox.Text.Length > 0;
         }
 
         private void PasswordBoxKeyDown(object sender, KeyEventArgs e)

@@ -57,8 +57,7 @@ namespace TaldeFen.ui
             // The filter is made of "label|patterns" pairs joined by "|". The pattern lists repeat
             // the extension arrays by hand, so change both together. A "|" inside a localized
             // label would break the pairing.
-            string imagePhotoList = _imageFiles + "|*.jpeg;*.jpg;*.gif;*.png;*.bmp;*.tif;*.tiff";
-            string filter = imagePhotoList;
+            string filter = _imageFiles + "|*.jpeg;*.jpg;*.gif;*.png;*.bmp;*.tif;*.tiff";
             if (videoAllowed)
             {
                 filter += "|" + _videoFiles + "|*.avi;*.asf;*.asf;*.flv;*.mp4;*.mpg;*.mpeg;*.wmv;*.qt;*.mov;*.dat;*.3gp;*.3g2;*.dvr-ms;*.hdmov;*.m4v;*.mjpg;*.rm;*.rmvb;*.ts;*.cpi;*.mts;*.m2ts;*.divx;*.mkv";

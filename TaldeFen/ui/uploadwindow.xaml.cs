@@ -371,7 +371,7 @@ namespace TaldeFen.ui
             bool success = true;
             // The order of checks matters: the first match decides whether a retry is allowed. The
             // last two error checks leave _isRetryAllowed at its previous value.
-            if (response.Equals(global::MidatorApi.Net.Method.Upload.UploadCanceled))
+            if (response.Equals(Upload.UploadCanceled))
             {
                 success = false;
                 _isRetryAllowed = true;
@@ -479,7 +479,7 @@ namespace TaldeFen.ui
         private void ButtonCancelClick(object sender, RoutedEventArgs e)
         {
             _isCanceled = true;
-            global::MidatorApi.Net.Method.Upload.Canceled = true;
+            Upload.Canceled = true;
             // While paused, no upload completion will arrive to report the cancel, so it is
             // reported here. Otherwise UploadCompleted reports it once the current transfer stops.
             if (_isPaused)

@@ -11,11 +11,10 @@ namespace TaldeFen.utils
             string hex = "";
             foreach (char c in asciiString)
             {
-                int tmp = c;
                 // Each char becomes at least two lower-case hex digits of its code, so 'A' gives
                 // "41". Chars above 0xFF give more digits, so HexToString reverses only ASCII
                 // input.
-                hex += String.Format("{0:x2}", (uint)System.Convert.ToUInt32(tmp.ToString()));
+                hex += String.Format("{0:x2}", (uint)c);
             }
             return hex;
         }
@@ -33,7 +32,6 @@ namespace TaldeFen.utils
 
         public static String XORCrypt(String textToEncrypt, String key)
         {
-            var inSb = new StringBuilder(textToEncrypt);
             var outSb = new StringBuilder(textToEncrypt.Length);
             char c;
             // The key collapses to the sum of its char codes, so "ab" gives 195. Only the low byte
@@ -41,8 +39,8 @@ namespace TaldeFen.utils
             int keyValue = key.Aggregate(0, (current, t) => current + t);
             for (int i = 0; i < textToEncrypt.Length; i++)
             {
-                c = inSb[i];
-                c = (char)(byte)((int)c ^ keyValue);
+                c = textToEncrypt[i];
+                c = (char)(byte)(c ^ keyValue);
                 outSb.Append(c);
             }
             return outSb.ToString();

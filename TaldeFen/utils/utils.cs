@@ -220,7 +220,7 @@ namespace TaldeFen.utils
         /// </summary>
         public static List<Folder> ParseAlbumsXml(XElement doc)
         {
-            return doc.Element("folders").Elements("folder").Select(folder => folder).Select(folder => folder.ParseFolder()).ToList();
+            return doc.Element("folders").Elements("folder").Select(folder => folder.ParseFolder()).ToList();
         }
 
         /// <summary>
@@ -237,7 +237,7 @@ namespace TaldeFen.utils
             };
             if (doc.Element("albums") != null)
             {
-                var albums = doc.Element("albums").Elements("album").Select(album => album);
+                var albums = doc.Element("albums").Elements("album");
                 var result_albums = albums.Select(album => new Album()
                 {
                     Id = Int64.Parse(album.Element("id").Value),
@@ -248,7 +248,7 @@ namespace TaldeFen.utils
                 if (result_albums.Count > 0)
                     result.Albums = result_albums;
             }
-            var folders = doc.Element("folders").Elements("folder").Select(folder => folder);
+            var folders = doc.Element("folders").Elements("folder");
             foreach (var folder in folders)
             {
                 result.Folders.Add(ParseFolder(folder));
