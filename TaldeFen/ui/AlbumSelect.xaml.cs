@@ -84,9 +84,9 @@ namespace TaldeFen.ui
             { 
                 if (lastAlbums.Any())
                 {
-                    foreach (var folder in lastAlbums.First())
+                    foreach (var album in lastAlbums.First())
                     {
-                        treeView1.Items.Add(AddAlbum(folder));
+                        treeView1.Items.Add(AddAlbum(album));
                     }
                 }
 
@@ -110,14 +110,14 @@ namespace TaldeFen.ui
 
         public MidatorTreeViewItem AddAlbum(Album album)
         {
-            MidatorTreeViewItem folder = new MidatorTreeViewItem
+            MidatorTreeViewItem item = new MidatorTreeViewItem
             {
                 Id = album.Id.ToString(),
                 HeaderText = album.Name,
                 Icon = _albumIcon
             };
 
-            return folder;
+            return item;
         }
 
         public MidatorTreeViewItem AddFolder(Folder folder, bool isAlbumsRequired)
@@ -227,14 +227,14 @@ namespace TaldeFen.ui
             {
                 foreach (var album in lastAlbums)
                 {
-                    MidatorTreeViewItem folder = new MidatorTreeViewItem
+                    MidatorTreeViewItem albumItem = new MidatorTreeViewItem
                     {
                         Id = album.Element("id")?.Value,
                         HeaderText = album.Element("name")?.Value,
                         Icon = _albumIcon
                     };
 
-                    treeView1.Items.Add(folder);
+                    treeView1.Items.Add(albumItem);
                 }
             }
 
@@ -268,7 +268,7 @@ namespace TaldeFen.ui
             }
         }
 
-        private void ButtonClick(object sender, RoutedEventArgs e)
+        private void AlbumButtonClick(object sender, RoutedEventArgs e)
         {
             if (!treeView1Popup.IsOpen)
             {
@@ -285,7 +285,7 @@ namespace TaldeFen.ui
             }
         }
 
-        private void SelectFolderbuttonClick(object sender, RoutedEventArgs e)
+        private void SelectFolderButtonClick(object sender, RoutedEventArgs e)
         {
             if (treeView.Visibility.Equals(Visibility.Hidden))
             {

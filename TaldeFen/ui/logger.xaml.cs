@@ -49,10 +49,10 @@ namespace TaldeFen.ui
                 {
                     continue;
                 }
-                DelegateAppender fileAppender = (DelegateAppender)appender;
+                DelegateAppender delegateAppender = (DelegateAppender)appender;
                 // Every DelegateAppender found is pointed at this window, so log4net output
                 // appears in the text box and the file.
-                fileAppender.LogTextMethod = Update;
+                delegateAppender.LogTextMethod = Update;
                 appenderAdded = true;
             }
 

@@ -24,7 +24,7 @@ namespace TaldeFen.ui
             UpdateUI();
         }
 
-        private void Button1Click(object sender, RoutedEventArgs e)
+        private void SignupButtonClick(object sender, RoutedEventArgs e)
         {
             string signupResult = _api.Signup(userName.Text, password1.Password, email.Text);
             Logger.Info("Signup result:" + signupResult);

@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using TaldeFen.utils;
 
-using FormsSelection = System.Windows.Forms; // explicitly indicate System.Windows.Forms
+using Forms = System.Windows.Forms; // explicitly indicate System.Windows.Forms
 
 namespace TaldeFen.ui
 {
@@ -63,7 +63,7 @@ namespace TaldeFen.ui
                 filter += "|" + _videoFiles + "|*.avi;*.asf;*.asf;*.flv;*.mp4;*.mpg;*.mpeg;*.wmv;*.qt;*.mov;*.dat;*.3gp;*.3g2;*.dvr-ms;*.hdmov;*.m4v;*.mjpg;*.rm;*.rmvb;*.ts;*.cpi;*.mts;*.m2ts;*.divx;*.mkv";
             }
 
-            var dialog = new FormsSelection.OpenFileDialog
+            var dialog = new Forms.OpenFileDialog
             {
                 Filter = filter,
                 FilterIndex = 1,
@@ -71,8 +71,8 @@ namespace TaldeFen.ui
                 AutoUpgradeEnabled = true
             };
 
-            FormsSelection.DialogResult result = dialog.ShowDialog();
-            if (result == FormsSelection.DialogResult.OK)
+            Forms.DialogResult result = dialog.ShowDialog();
+            if (result == Forms.DialogResult.OK)
             {
                 string[] filenames = dialog.FileNames;
                 List<string> photosList = filenames.ToList<string>();
@@ -132,7 +132,7 @@ namespace TaldeFen.ui
             base.Show();
         }
 
-        private void label_Drop(object sender, DragEventArgs e)
+        private void WindowDrop(object sender, DragEventArgs e)
         {
             // GetData returns null when the drop holds no files. Folder paths and any file type
             // are passed on as dropped.

@@ -95,8 +95,8 @@ namespace TaldeFen.utils
         /// </summary>
         public static Bitmap LoadImage(string url)
         {
-            var wrGETURL = WebRequest.Create(url);
-            using (var webResponse = wrGETURL.GetResponse())
+            var request = WebRequest.Create(url);
+            using (var webResponse = request.GetResponse())
             {
                 var stream = webResponse.GetResponseStream();
                 if (stream != null) return new Bitmap(stream);
